@@ -1,0 +1,31 @@
+using Microsoft.CSharp.RuntimeBinder;
+using Primavera.Extensibility.BusinessEntities.ExtensibilityService.EventArgs;
+using Primavera.Extensibility.Sales.Editors;
+using System;
+using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
+
+namespace _7LReparticaoCBL
+{
+    public class UiEditorVendas : EditorVendas
+    {
+        public override void DepoisDeIntegrar(ExtensibilityEventArgs e)
+        {
+            try
+            {
+                if (BSO.Vendas.TabVendas.DaValorAtributo(DocumentoVenda.Tipodoc, "CDU_SujeitoReparticao"))
+                {
+                    BSO.Contabilidade.Documentos.ActualizaValorAtributoID(DocumentoCBL.ID, "CDU_Repartido", false);
+ 
+                }
+
+            }
+            catch (Exception)
+            {
+
+
+            }
+            base.DepoisDeIntegrar(e);
+
+        }
+    }
+}
