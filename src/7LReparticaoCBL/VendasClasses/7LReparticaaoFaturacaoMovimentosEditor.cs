@@ -1,12 +1,6 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Primavera.Extensibility.Accounting.Editors;
 using Primavera.Extensibility.BusinessEntities.ExtensibilityService.EventArgs;
-using Primavera.Extensibility.BusinessEntities.ExtensibilityService.Interfaces;
-using Primavera.Extensibility.Constants;
-using Primavera.Extensibility.Constants.Accounting;
-using Primavera.Extensibility.CustomForm.Base;
-using Primavera.Extensibility.Extensions;
-using Primavera.Extensibility.Sales.BusinessEntities;
 using Primavera.Extensibility.Sales.Editors;
 using System;
 using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
