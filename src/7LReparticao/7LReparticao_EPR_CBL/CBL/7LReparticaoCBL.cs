@@ -19,7 +19,7 @@ namespace _7LReparticaoCBL
         public override void AntesDeAbrirEmpresa(ref Boolean Cancel, ExtensibilityEventArgs e)
         {
             bool alteracoes = CriaCDU("CabecMovCBL", "CDU_Repartido", "bit", "0", "Repartido", "Repartido", false, true);
-            alteracoes = CriaCDU("DocumentosVenda", "CDU_SujeitoReparticao", "bit", "0", "Sujeito Reparticao", "Sujeito Reparticao", false, true);
+            alteracoes |= CriaCDU("DocumentosVenda", "CDU_SujeitoReparticao", "bit", "0", "Sujeito Reparticao", "Sujeito Reparticao", false, true);
 
             if (alteracoes) PSO.Dialogos.MostraAviso("Configurações adicionadas, necessário ir ao administrador na opção administração em Campos utilizador fazer reconstruir de todas dependencias e abrir ERP Primavera", StdBSTypes.IconId.PRI_Informativo, "");
 
@@ -30,7 +30,7 @@ namespace _7LReparticaoCBL
         bool CriaCDU(string _tabela, string _campo, string _tipo, string _default, string _descricao, string _texto, Boolean _allowNull, Boolean _visivel)
         {
             string Sql;
-            bool alteracoes = false;
+            bool alteracoes = BSO.ConsultaDataTable("Select col_length('dbo." + _tabela + "', '" + _campo + "')").Rows[0][0] == DBNull.Value;
             try
             {
                 Sql = @"if col_length('dbo." + _tabela + "', '" + _campo + @"') is null
@@ -44,7 +44,6 @@ namespace _7LReparticaoCBL
                     Sql = @"update dbo." + _tabela + " Set " + _campo + " = " + _default + " where " + _campo + " is null";
                     BSO.DSO.ExecuteSQL(Sql);
                 }
-                alteracoes = true; //Alteracoes feitas
 
             }
             catch
@@ -56,7 +55,7 @@ namespace _7LReparticaoCBL
                 Sql = string.Format(@"if not exists (
 	                            Select Top 1 1
 	                            From dbo.StdCamposVar
-	                            Where Tabela = 'dbo.{0}'
+	                            Where Tabela = '{0}'
 		                            And Campo = '{1}'
                             )
                             Insert Into dbo.StdCamposVar (Tabela, Campo, Descricao, Texto, Visivel, Ordem)
@@ -69,7 +68,6 @@ namespace _7LReparticaoCBL
                             From dbo.StdCamposVar
                             Where Tabela = '{7}'", _tabela, _campo, _tabela, _campo, _descricao, _texto, _visivel, _tabela);
                 BSO.DSO.ExecuteSQL(Sql);
-                alteracoes = true; //Alteracoes feitas
             }
             catch
             {
