@@ -127,7 +127,7 @@ namespace _7LReparticaoCBL
             DgData.Columns["Percentagem"].DefaultCellStyle.Format = "0.00";
             DgData.Columns["Percentagem"].Visible = false;
 
-            DgData.Columns["CentroCustoprincipal"].HeaderText = "Centro Custo Principal";
+            DgData.Columns["CentroCustoPrincipal"].HeaderText = "Centro Custo Principal";
 
             DgData.Columns["ValorCentroCustoPrincipal"].HeaderText = "Valor Centro Custo Principal";
             DgData.Columns["ValorCentroCustoPrincipal"].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
