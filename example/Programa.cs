@@ -25,7 +25,11 @@ namespace Exemplo
             else if (args.Length == 2 && args[0] == "gravar")
                 Grava(bso, args[1]);
             else
+            {
+                // como os diálogos do ERP, os erros do formulário vão para a consola
+                Application.ThreadException += (s, e) => Console.WriteLine(e.Exception.Message);
                 Application.Run(new FDU_ReparticaoCBL { BSO = bso, PSO = pso });
+            }
             return 0;
         }
 
