@@ -66,7 +66,7 @@ namespace _7LReparticaoCBL
 	                               Visivel =   {6},
 	                               Ordem =	   isnull(max(Ordem), 0) + 1
                             From dbo.StdCamposVar
-                            Where Tabela = '{7}'", _tabela, _campo, _tabela, _campo, _descricao, _texto, _visivel, _tabela);
+                            Where Tabela = '{7}'", _tabela, _campo, _tabela, _campo, _descricao, _texto, _visivel ? 1 : 0, _tabela);
                 BSO.DSO.ExecuteSQL(Sql);
             }
             catch
