@@ -3,7 +3,6 @@ namespace _7LReparticaoCBL
     using System;
     using ErpBS100;
     using StdBE100;
-    using StdBSTypes = StdPlatBS100.StdBSTipos;
     using StdPlatBS100; //type of icon etc
     using System.Windows.Forms;
     using Primavera.Extensibility.Platform.Services;
@@ -21,7 +20,7 @@ namespace _7LReparticaoCBL
             bool alteracoes = CriaCDU("CabecMovCBL", "CDU_Repartido", "bit", "0", "Repartido", "Repartido", false, true);
             alteracoes |= CriaCDU("DocumentosVenda", "CDU_SujeitoReparticao", "bit", "0", "Sujeito Reparticao", "Sujeito Reparticao", false, true);
 
-            if (alteracoes) PSO.Dialogos.MostraAviso("Configurações adicionadas, necessário ir ao administrador na opção administração em Campos utilizador fazer reconstruir de todas dependencias e abrir ERP Primavera", StdBSTypes.IconId.PRI_Informativo, "");
+            if (alteracoes) PSO.Dialogos.MostraAviso("Configurações adicionadas, necessário ir ao administrador na opção administração em Campos utilizador fazer reconstruir de todas dependencias e abrir ERP Primavera", StdBSTipos.IconId.PRI_Informativo, "");
 
             Cancel = alteracoes;  //Cancela abertura de empresa para ele aplicar mesmo as alterações feitas ao 
         }

@@ -1,9 +1,7 @@
-using Microsoft.CSharp.RuntimeBinder;
 using Primavera.Extensibility.Accounting.Editors;
 using Primavera.Extensibility.BusinessEntities.ExtensibilityService.EventArgs;
 using Primavera.Extensibility.Sales.Editors;
 using System;
-using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace _7LReparticaoCBL
 {

@@ -1,8 +1,6 @@
-using Microsoft.CSharp.RuntimeBinder;
 using Primavera.Extensibility.BusinessEntities.ExtensibilityService.EventArgs;
 using Primavera.Extensibility.Sales.Editors;
 using System;
-using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace _7LReparticaoCBL
 {
