@@ -216,17 +216,17 @@ namespace _7LReparticaoCBL
                         string _contaFeeShare = "";
                         decimal _valorFeeShare = 0;
                         bool _contaExiste = false;
-                        CblBELinhaDocGeral _linhaGeralCC21;
-                        CblBELinhaDocGeral _linhaGeralCC24;
+                        CblBELinhaDocGeral _linhaGeralIvaFeeShare;
+                        CblBELinhaDocGeral _linhaGeralFeeShare;
                         CblBELinhaDocCentros _linhaCentro;
 
-                        CblBEDocumento DocCblDocExtra = BSO.Contabilidade.Documentos.EditaID(_idCabecMovCbl.ToString());
-                        DocCblDocExtra.LinhasCentros.RemoveTodos();
+                        CblBEDocumento docCbl = BSO.Contabilidade.Documentos.EditaID(_idCabecMovCbl.ToString());
+                        docCbl.LinhasCentros.RemoveTodos();
 
-                        _diario = DocCblDocExtra.Diario;
-                        _numDiario = DocCblDocExtra.NumDiario;
+                        _diario = docCbl.Diario;
+                        _numDiario = docCbl.NumDiario;
 
-                        label1.Text = string.Format("Processar documento {0}/{1}", DocCblDocExtra.Diario, DocCblDocExtra.NumDiario);
+                        label1.Text = string.Format("Processar documento {0}/{1}", docCbl.Diario, docCbl.NumDiario);
                         Refresh();
 
                         DataGridViewRow reparticaoFeeShare = DgData.Rows.Cast<DataGridViewRow>().Where(x => object.Equals(x.Cells["IdCabecMovCbl"].Value, _idCabecMovCbl) && !String.IsNullOrEmpty(x.Cells["ContaFeeShare"].Value.ToString())).FirstOrDefault();
@@ -234,12 +234,12 @@ namespace _7LReparticaoCBL
                         {
                             _contaFeeShare = Convert.ToString(reparticaoFeeShare.Cells["ContaFeeShare"].Value);
                             _valorFeeShare = Convert.ToDecimal(reparticaoFeeShare.Cells["ValorFeeShare"].Value);
-                            _contaExiste = BSO.Contabilidade.PlanoContas.Existe(DocCblDocExtra.Ano, _contaFeeShare);
+                            _contaExiste = BSO.Contabilidade.PlanoContas.Existe(docCbl.Ano, _contaFeeShare);
                         }
 
-                        var CC21 = DocCblDocExtra.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "21").ToList();
-                        var CC24 = DocCblDocExtra.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "24").ToList();
-                        var CC72 = DocCblDocExtra.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "72").ToList();
+                        var CC21 = docCbl.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "21").ToList();
+                        var CC24 = docCbl.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "24").ToList();
+                        var CC72 = docCbl.LinhasGeral.Where(x => x.Conta.Substring(0, 2) == "72").ToList();
                         if (CC21.Count == 0)
                             logDoc.AppendLine("Não existe conta 21xxx");
 
@@ -269,7 +269,7 @@ namespace _7LReparticaoCBL
                         if (CC72.Count > 0 && _contaExiste && _valorFeeShare > 0)
                         {
                             //Colocar na repartição FEE SHARE
-                            _linhaGeralCC24 = new CblBELinhaDocGeral()
+                            _linhaGeralFeeShare = new CblBELinhaDocGeral()
                             {
                                 Conta = _contaFeeShare,
                                 Iva = CC72.FirstOrDefault().Iva,
@@ -279,35 +279,35 @@ namespace _7LReparticaoCBL
                                 CambioOrigem = 1,
                                 CambioMAlt = 1,
                                 TipoLinha = "F",
-                                Lote = DocCblDocExtra.LinhasGeral.Max(x => x.Lote) + 1,
+                                Lote = docCbl.LinhasGeral.Max(x => x.Lote) + 1,
                                 Valor = _valorFeeShare,
                                 Natureza = CC72.FirstOrDefault().Natureza
                             };
-                            _linhaGeralCC24.ValorOrigem = _linhaGeralCC24.Valor;
-                            _linhaGeralCC24.ValorAlt = _linhaGeralCC24.Valor;
-                            DocCblDocExtra.LinhasGeral.Insere(_linhaGeralCC24);
+                            _linhaGeralFeeShare.ValorOrigem = _linhaGeralFeeShare.Valor;
+                            _linhaGeralFeeShare.ValorAlt = _linhaGeralFeeShare.Valor;
+                            docCbl.LinhasGeral.Insere(_linhaGeralFeeShare);
 
                             if (CC24.Count > 0)
                             {
-                                _linhaGeralCC21 = new CblBELinhaDocGeral()
+                                _linhaGeralIvaFeeShare = new CblBELinhaDocGeral()
                                 {
                                     Conta = CC24.FirstOrDefault().Conta,
-                                    ContaOrigem = _linhaGeralCC24.Conta,
+                                    ContaOrigem = _linhaGeralFeeShare.Conta,
                                     Descricao = CC72.FirstOrDefault().Descricao,
                                     Moeda = "EUR",
                                     Cambio = 1,
                                     CambioOrigem = 1,
                                     CambioMAlt = 1,
                                     TipoLinha = "F",
-                                    Lote = _linhaGeralCC24.Lote,
+                                    Lote = _linhaGeralFeeShare.Lote,
                                     Valor = Math.Round(_valorFeeShare * CC24.First().Valor / CC72.First().Valor, 2, MidpointRounding.AwayFromZero),
                                     Natureza = CC24.FirstOrDefault().Natureza
                                 };
-                                _linhaGeralCC21.ValorAlt = _linhaGeralCC21.Valor;
-                                _linhaGeralCC21.ValorOrigem = _linhaGeralCC21.Valor;
+                                _linhaGeralIvaFeeShare.ValorAlt = _linhaGeralIvaFeeShare.Valor;
+                                _linhaGeralIvaFeeShare.ValorOrigem = _linhaGeralIvaFeeShare.Valor;
 
-                                DocCblDocExtra.LinhasGeral.Insere(_linhaGeralCC21);
-                                CC24.First().Valor = CC24.First().Valor - _linhaGeralCC21.Valor;
+                                docCbl.LinhasGeral.Insere(_linhaGeralIvaFeeShare);
+                                CC24.First().Valor = CC24.First().Valor - _linhaGeralIvaFeeShare.Valor;
                                 CC24.First().ValorAlt = CC24.First().Valor;
                                 CC24.First().ValorOrigem = CC24.First().Valor;
                             }
@@ -327,11 +327,11 @@ namespace _7LReparticaoCBL
                         }
 
                         //Inserir as linhas de repartição com os centros de custos necessários
-                        foreach (CblBELinhaDocGeral _linhaGeral in DocCblDocExtra.LinhasGeral)
+                        foreach (CblBELinhaDocGeral _linhaGeral in docCbl.LinhasGeral)
                         {
                             if (_linhaGeral.Conta.Substring(0, 2) == "21" || _linhaGeral.Conta.Substring(0, 2) == "24" || _linhaGeral.Conta.Substring(0, 2) == "27")
                             {
-                                string centroCC = BSO.Contabilidade.PlanoContas.DaValorAtributo(DocCblDocExtra.Ano, _linhaGeral.Conta, "ContaRep");
+                                string centroCC = BSO.Contabilidade.PlanoContas.DaValorAtributo(docCbl.Ano, _linhaGeral.Conta, "ContaRep");
                                 if (string.IsNullOrEmpty(centroCC))
                                     logDoc.AppendLine("Não existe centro custo associado à conta " + _linhaGeral.Conta);
                                 else
@@ -340,7 +340,7 @@ namespace _7LReparticaoCBL
                                     {
                                         Centro = centroCC,
                                         ContaOrigem = _linhaGeral.Conta,
-                                        Descricao = BSO.Contabilidade.CentrosCusto.DaValorAtributo(DocCblDocExtra.Ano, centroCC, "Descricao"),
+                                        Descricao = BSO.Contabilidade.CentrosCusto.DaValorAtributo(docCbl.Ano, centroCC, "Descricao"),
                                         Natureza = _linhaGeral.Natureza,
                                         TipoLinha = "O",
                                         Valor = _linhaGeral.Valor,
@@ -351,7 +351,7 @@ namespace _7LReparticaoCBL
                                         CambioOrigem = 1,
                                         Lote = _linhaGeral.Lote
                                     };
-                                    DocCblDocExtra.LinhasCentros.Insere(_linhaCentro);
+                                    docCbl.LinhasCentros.Insere(_linhaCentro);
                                 }
                             }
                             if (_linhaGeral.Conta.Substring(0, 2) == "72")
@@ -362,7 +362,7 @@ namespace _7LReparticaoCBL
                                     {
                                         Centro = item.CentroCusto,
                                         ContaOrigem = _linhaGeral.Conta,
-                                        Descricao = BSO.Contabilidade.CentrosCusto.DaValorAtributo(DocCblDocExtra.Ano, item.CentroCusto, "Descricao"),
+                                        Descricao = BSO.Contabilidade.CentrosCusto.DaValorAtributo(docCbl.Ano, item.CentroCusto, "Descricao"),
                                         Natureza = _linhaGeral.Natureza,
                                         TipoLinha = "O",
                                         Valor = item.Valor,
@@ -373,13 +373,13 @@ namespace _7LReparticaoCBL
                                         CambioOrigem = 1,
                                         Lote = _linhaGeral.Lote
                                     };
-                                    DocCblDocExtra.LinhasCentros.Insere(_linhaCentro);
+                                    docCbl.LinhasCentros.Insere(_linhaCentro);
                                 }
 
-                                _linhaCentro = DocCblDocExtra.LinhasCentros.Where(x => x.Centro == reparticao.Where(x1 => x1.TemPrincipal).FirstOrDefault().CentroCusto && x.ContaOrigem == _linhaGeral.Conta && x.Lote == _linhaGeral.Lote).FirstOrDefault();
+                                _linhaCentro = docCbl.LinhasCentros.Where(x => x.Centro == reparticao.Where(x1 => x1.TemPrincipal).FirstOrDefault().CentroCusto && x.ContaOrigem == _linhaGeral.Conta && x.Lote == _linhaGeral.Lote).FirstOrDefault();
 
                                 //Valida se o valor inserido nas linhas de centros são iguais ao valor do documento, caso contrário acerta a linha principal
-                                decimal valor = DocCblDocExtra.LinhasCentros.Where(X => X.ContaOrigem == _linhaGeral.Conta && X.Lote == _linhaGeral.Lote).Sum(x => x.Valor);
+                                decimal valor = docCbl.LinhasCentros.Where(x => x.ContaOrigem == _linhaGeral.Conta && x.Lote == _linhaGeral.Lote).Sum(x => x.Valor);
                                 if (valor - _linhaGeral.Valor != 0)
                                 {
                                     _linhaCentro.Valor = _linhaCentro.Valor - (valor - _linhaGeral.Valor);
@@ -390,10 +390,10 @@ namespace _7LReparticaoCBL
                         }
 
                         //Marca o documento como repartido
-                        DocCblDocExtra.CamposUtil["CDU_Repartido"].Valor = true;
+                        docCbl.CamposUtil["CDU_Repartido"].Valor = true;
 
                         if (logDoc.Length == 0)
-                            BSO.Contabilidade.Documentos.Actualiza(DocCblDocExtra);
+                            BSO.Contabilidade.Documentos.Actualiza(docCbl);
                     }
                     catch (Exception ex)
                     {
@@ -428,35 +428,35 @@ namespace _7LReparticaoCBL
         internal List<Reparticao> ObterReparticoes(Guid IdCabecMovCbl, decimal Valor)
         {
             List<Reparticao> lstReparticao = new List<Reparticao>();
-            string cC;
-            string cR;
+            string centroPrincipal;
+            string centroReparticao;
             bool hasPrincipal;
             decimal valor;
             decimal valorTeste;
             object value;
 
-            for (int i = 0, loopTo = dt.Rows.Count; i < loopTo; i++)
+            for (int i = 0; i < dt.Rows.Count; i++)
             {
                 var row = dt.Rows[i];
                 hasPrincipal = false;
                 if (object.Equals(row["IdCabecMovCbl"], IdCabecMovCbl))
                 {
-                    cC = row["CentroCustoPrincipal"] as string;
-                    cR = row["CentroCustoReparticao"] as string;
+                    centroPrincipal = row["CentroCustoPrincipal"] as string;
+                    centroReparticao = row["CentroCustoReparticao"] as string;
 
-                    if (!string.IsNullOrEmpty(cC))
+                    if (!string.IsNullOrEmpty(centroPrincipal))
                     {
-                        hasPrincipal = !string.IsNullOrEmpty(cC);
+                        hasPrincipal = !string.IsNullOrEmpty(centroPrincipal);
                         value = row["ValorCentroCustoPrincipal"];
                         valorTeste = value == DBNull.Value ? decimal.Zero : Convert.ToDecimal(value);
-                        valor = valorTeste == decimal.Zero && !string.IsNullOrEmpty(cC) && string.IsNullOrEmpty(cR) ? Valor : valorTeste;
+                        valor = valorTeste == decimal.Zero && !string.IsNullOrEmpty(centroPrincipal) && string.IsNullOrEmpty(centroReparticao) ? Valor : valorTeste;
 
-                        if (valor > 0 && !string.IsNullOrEmpty(cC))
+                        if (valor > 0 && !string.IsNullOrEmpty(centroPrincipal))
                         {
                             lstReparticao.Add(new Reparticao()
                             {
                                 TemPrincipal = hasPrincipal,
-                                CentroCusto = cC,
+                                CentroCusto = centroPrincipal,
                                 Valor = valor
                             });
                         }
@@ -464,12 +464,12 @@ namespace _7LReparticaoCBL
 
                     value = row["ValorCentroCustoReparticao"];
                     valor = value == DBNull.Value ? decimal.Zero : Convert.ToDecimal(value);
-                    if (valor > 0 && !string.IsNullOrEmpty(cR))
+                    if (valor > 0 && !string.IsNullOrEmpty(centroReparticao))
                     {
                         lstReparticao.Add(new Reparticao()
                         {
                             TemPrincipal = hasPrincipal,
-                            CentroCusto = cR,
+                            CentroCusto = centroReparticao,
                             Valor = valor
                         });
                     }
@@ -483,9 +483,9 @@ namespace _7LReparticaoCBL
         {
             if (logMsg.Length != 0)
             {
-                string w = Path.Combine(Path.GetTempPath(), string.Format("Log{0:yyyyMMddHHmmss}.txt", DateTime.Now));
+                string ficheiroLog = Path.Combine(Path.GetTempPath(), string.Format("Log{0:yyyyMMddHHmmss}.txt", DateTime.Now));
 
-                using (StreamWriter sw = new StreamWriter(w))
+                using (StreamWriter sw = new StreamWriter(ficheiroLog))
                 {
                     sw.WriteLine("Empresa: " + BSO.Contexto.CodEmp + " - " + BSO.Contexto.IDNome);
                     sw.WriteLine(string.Format("Data: {0:dd-MM-yyyy HH:mm:ss}", DateTime.Now));
@@ -495,8 +495,8 @@ namespace _7LReparticaoCBL
                     sw.WriteLine(logMsg.ToString());
                 }
 
-                if (File.Exists(w))
-                    Process.Start(w);
+                if (File.Exists(ficheiroLog))
+                    Process.Start(ficheiroLog);
             }
             return logMsg.Length == 0;
         }
