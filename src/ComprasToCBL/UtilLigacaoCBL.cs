@@ -37,8 +37,8 @@ namespace ComprasToCBL
                 //Documentos de Venda
                 if (base.DocumentoCBL.Modulo == "V")
                 {
-                    dynamic docVenda = base.BSO.Vendas.Documentos.DaValorAtributoID(base.DocumentoCBL.IdDocOrigem, "TipoDoc");
-                    if (base.BSO.Vendas.TabVendas.DaValorAtributo(docVenda, "CDU_SujeitoReparticao") == true)
+                    dynamic tipoDoc = base.BSO.Vendas.Documentos.DaValorAtributoID(base.DocumentoCBL.IdDocOrigem, "TipoDoc");
+                    if (base.BSO.Vendas.TabVendas.DaValorAtributo(tipoDoc, "CDU_SujeitoReparticao") == true)
                     {
                         base.DocumentoCBL.CamposUtil["CDU_Repartido"].Valor = false;
                     }
